@@ -218,6 +218,9 @@ public sealed class MainForm : Form
         splitRight.SuspendLayout();
         layoutPanel.SuspendLayout();
         SuspendLayout();
+        // Under Mono, binding a table of several columns in AllCells mode throws while the grid
+        // holds its row for new entries, so the grid shows the bank without one.
+        gridRecords.AllowUserToAddRows = false;
         gridRecords.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
         gridRecords.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
         gridRecords.Dock = DockStyle.Fill;
@@ -252,7 +255,7 @@ public sealed class MainForm : Form
         layoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 15f));
         layoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 5f));
         layoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 10f));
-        layoutPanel.Controls.Add(buttonReset, 0, 3);
+        layoutPanel.Controls.Add(buttonReset, 2, 3);
         layoutPanel.Controls.Add(labelPaper, 0, 0);
         layoutPanel.Controls.Add(buttonRandom, 3, 0);
         layoutPanel.Controls.Add(buttonMoveDown, 2, 1);
