@@ -107,7 +107,7 @@ internal sealed class RecordSet
         {
             AddParagraph(paper, category);
             AddParagraph(sheet, category);
-            foreach (RecordKey key in questions[category].OrderBy(key => random.Next()).ToList())
+            foreach (RecordKey key in questions[category].OrderBy(key => random.Next()))
             {
                 AddParagraph(paper, $"{number}. {key.GetTitle()}");
                 AddParagraph(sheet, $"{number}. {answers[key]}");
