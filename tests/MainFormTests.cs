@@ -75,16 +75,16 @@ public class MainFormTests
         using (var form = new MainForm())
         {
             form.Show();
-            var label = (Label)form.Controls.Find("lTest", true)[0];
+            var label = Find<Label>(form, "lTest");
             Assert.Equal(DragDropEffects.None, Raise(label, "OnDragEnter", new DataObject(DataFormats.Text, "试卷")));
             Assert.Equal(DragDropEffects.All, Raise(label, "OnDragEnter", new DataObject(DataFormats.FileDrop, new[] { path })));
             Raise(label, "OnDragDrop", new DataObject(DataFormats.FileDrop, new[] { path }));
 
-            var grid = (DataGridView)form.Controls.Find("dataGridView1", true)[0];
+            var grid = Find<DataGridView>(form, "dataGridView1");
             Assert.Equal(3, grid.Rows.Cast<DataGridViewRow>().Count(row => !row.IsNewRow));
             Assert.Equal("易", grid.Rows[0].Cells["备注"].Value);
             Assert.Equal(path, label.Text);
-            var list = (ListBox)form.Controls.Find("lbList", true)[0];
+            var list = Find<ListBox>(form, "lbList");
             AssertSections(list, -1, "单选题", "判断题");
             list.SelectedIndex = 0;
             Click(form, "bRemove");
@@ -96,14 +96,19 @@ public class MainFormTests
     private static ListBox ShowWithSections(MainForm form)
     {
         form.Show();
-        var list = (ListBox)form.Controls.Find("lbList", true)[0];
+        var list = Find<ListBox>(form, "lbList");
         list.Items.AddRange(new object[] { "A", "B", "C" });
         return list;
     }
 
+    private static T Find<T>(MainForm form, string name) where T : Control
+    {
+        return (T)form.Controls.Find(name, true)[0];
+    }
+
     private static void Click(MainForm form, string button)
     {
-        ((Button)form.Controls.Find(button, true)[0]).PerformClick();
+        Find<Button>(form, button).PerformClick();
     }
 
     private static void AssertSections(ListBox list, int selected, params string[] sections)
