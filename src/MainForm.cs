@@ -29,6 +29,7 @@ public sealed class MainForm : Form
         baseDirectory = Application.StartupPath;
         var w = new BackgroundWorker();
         w.DoWork += OnLoadAd;
+        w.RunWorkerCompleted += OnAdLoaded;
         w.RunWorkerAsync();
     }
 
@@ -51,13 +52,13 @@ public sealed class MainForm : Form
             // open for writing.
             using (var fileStream = new FileStream(array[0], FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                recordSet = new RecordSet(fileStream);
-                List<string> list = recordSet.FindDuplicateQuestions();
+                var records = new RecordSet(fileStream);
+                List<string> list = records.FindDuplicateQuestions();
                 if (list.Count > 0)
                 {
-                    // The report has a fixed name with no extension, and FileMode.Create
-                    // overwrites the previous report each time.
-                    string text = Path.Combine(baseDirectory, "CanNotRecognize");
+                    // The report has a fixed name, and FileMode.Create overwrites the previous
+                    // report each time.
+                    string text = Path.Combine(baseDirectory, "CanNotRecognize.txt");
                     using (FileStream fileStream2 = new FileStream(text, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
                     {
                         using (StreamWriter streamWriter = new StreamWriter(fileStream2))
@@ -79,6 +80,7 @@ public sealed class MainForm : Form
                 else
                 {
                     // The grid and section list are refilled only when every answer is unique.
+                    recordSet = records;
                     labelPaper.Text = array[0];
                     recordSet.Prepare();
                     gridRecords.DataSource = recordSet.GetTable();
@@ -370,10 +372,22 @@ public sealed class MainForm : Form
     }
 
     /// <summary>
-    /// This handler runs on the BackgroundWorker's thread, not the UI thread.
+    /// This handler runs on the BackgroundWorker's thread, not the UI thread, so it only reads the
+    /// processor id.
     /// </summary>
     private void OnLoadAd(object sender, DoWorkEventArgs e)
     {
-        browserAd.Navigate("https://ads.example/SuperRandomQuestion/?cpuid=" + BuildInfo.GetCpuId(), null, null, "User-Agent: SampleStudio SuperRandomQuestion - 超级随机!");
+        e.Result = BuildInfo.GetCpuId();
+    }
+
+    /// <summary>
+    /// Runs on the UI thread; where the processor id could not be read the ad stays empty.
+    /// </summary>
+    private void OnAdLoaded(object sender, RunWorkerCompletedEventArgs e)
+    {
+        if (e.Error == null)
+        {
+            browserAd.Navigate("https://ads.example/SuperRandomQuestion/?cpuid=" + e.Result, null, null, "User-Agent: SampleStudio SuperRandomQuestion - 超级随机!");
+        }
     }
 }

@@ -19,8 +19,8 @@ internal sealed class RecordSet
     private Dictionary<RecordKey, string> answers;
 
     /// <summary>
-    /// Reads the first worksheet: its first row holds the headers and every later row is one
-    /// question, each cell kept as its text.
+    /// Reads the first worksheet: its first row holds the headers and every later row that is not
+    /// empty is one question, each cell kept as its text.
     /// </summary>
     public RecordSet(Stream stream)
     {
@@ -37,7 +37,12 @@ internal sealed class RecordSet
             IRow row = sheet.GetRow(r);
             if (row != null)
             {
-                table.Rows.Add(Enumerable.Range(0, table.Columns.Count).Select(i => formatter.FormatCellValue(row.GetCell(i))).ToArray());
+                string[] values = Enumerable.Range(0, table.Columns.Count).Select(i => formatter.FormatCellValue(row.GetCell(i))).ToArray();
+                // A row of empty cells, such as a bordered row below the questions, holds no question.
+                if (values.Any(value => value.Length > 0))
+                {
+                    table.Rows.Add(values);
+                }
             }
         }
     }

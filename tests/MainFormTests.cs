@@ -86,6 +86,20 @@ public class MainFormTests
             Assert.Equal(path, label.Text);
             var list = Find<ListBox>(form, "lbList");
             AssertSections(list, -1, "单选题", "判断题");
+
+            // A bank whose question is not unique goes to the report and leaves the loaded one in use.
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            typeof(MainForm).GetField("baseDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, folder);
+            File.WriteAllBytes(path, Bank.Write(new[] { "题型", "题目", "答案" }, new[] { "单选题", "甲", "1" }, new[] { "单选题", "甲", "2" }));
+            using (var timer = new Timer { Interval = 100 })
+            {
+                // The drop shows a message box, which the timer closes.
+                timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(open => open != form).ToList().ForEach(open => open.Close());
+                timer.Start();
+                // Under Mono, opening the report with the shell fails once it is written.
+                Record.Exception(() => Raise(label, "OnDragDrop", new DataObject(DataFormats.FileDrop, new[] { path })));
+            }
+            Assert.Contains("1.\t甲", File.ReadAllText(Path.Combine(folder, "CanNotRecognize.txt")));
             list.SelectedIndex = 0;
             Click(form, "bRemove");
             Click(form, "bClear");

@@ -19,7 +19,9 @@ public class RecordSetTests
             new[] { "单选题", "甲", "5", "张", "课本" }).FindDuplicateQuestions());
         Assert.Empty(Bank.Load(header,
             new[] { "单选题", "甲", "1", "张", "课本" },
-            new[] { "单选题", "甲", "1", "张", "练习册" }).FindDuplicateQuestions());
+            new[] { "", "", "", "", "" },
+            new[] { "单选题", "甲", "1", "张", "练习册" },
+            new[] { "", "", "", "", "" }).FindDuplicateQuestions());
         Assert.Equal(new[] { "甲" }, Bank.Load(new[] { "题型", "题目", "答案" },
             new[] { "单选题", "甲", "1" },
             new[] { "单选题", "甲", "2" }).FindDuplicateQuestions());
