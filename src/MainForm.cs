@@ -45,43 +45,43 @@ public sealed class MainForm : Form
     private void OnPaperDragDrop(object sender, DragEventArgs e)
     {
         // Only the first dropped path is used; any further files are ignored.
-        var array = e.Data.GetData(DataFormats.FileDrop) as string[];
-        if (array != null && array.Length >= 1)
+        var paths = e.Data.GetData(DataFormats.FileDrop) as string[];
+        if (paths != null && paths.Length >= 1)
         {
             // FileShare.ReadWrite lets the document be read while another program still has it
             // open for writing.
-            using (var fileStream = new FileStream(array[0], FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var bankStream = new FileStream(paths[0], FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                var records = new RecordSet(fileStream);
-                List<string> list = records.FindDuplicateQuestions();
-                if (list.Count > 0)
+                var records = new RecordSet(bankStream);
+                List<string> duplicates = records.FindDuplicateQuestions();
+                if (duplicates.Count > 0)
                 {
                     // The report has a fixed name, and FileMode.Create overwrites the previous
                     // report each time.
-                    string text = Path.Combine(baseDirectory, "CanNotRecognize.txt");
-                    using (FileStream fileStream2 = new FileStream(text, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+                    string reportPath = Path.Combine(baseDirectory, "CanNotRecognize.txt");
+                    using (FileStream reportStream = new FileStream(reportPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
                     {
-                        using (StreamWriter streamWriter = new StreamWriter(fileStream2))
+                        using (StreamWriter streamWriter = new StreamWriter(reportStream))
                         {
                             streamWriter.WriteLine("存在问题的答案如下：");
-                            int num = 1;
-                            foreach (string value in list)
+                            int number = 1;
+                            foreach (string question in duplicates)
                             {
                                 // Entries are numbered from 1 in the order FindDuplicateQuestions
                                 // returns them.
-                                streamWriter.WriteLine($"{num}.\t{value}");
-                                num++;
+                                streamWriter.WriteLine($"{number}.\t{question}");
+                                number++;
                             }
                         }
                     }
-                    MessageBox.Show($"发现{list.Count}个问题在答题库里面不唯一，这些问题已经存放在{text}文件");
-                    Process.Start(text);
+                    MessageBox.Show($"发现{duplicates.Count}个问题在答题库里面不唯一，这些问题已经存放在{reportPath}文件");
+                    Process.Start(reportPath);
                 }
                 else
                 {
                     // The grid and section list are refilled only when every answer is unique.
                     recordSet = records;
-                    labelPaper.Text = array[0];
+                    labelPaper.Text = paths[0];
                     recordSet.Prepare();
                     gridRecords.DataSource = recordSet.GetTable();
                     listSections.Items.Clear();
@@ -93,8 +93,8 @@ public sealed class MainForm : Form
 
     private void OnPaperDragEnter(object sender, DragEventArgs e)
     {
-        var array = e.Data.GetData(DataFormats.FileDrop) as string[];
-        if (array != null && array.Length >= 1)
+        var paths = e.Data.GetData(DataFormats.FileDrop) as string[];
+        if (paths != null && paths.Length >= 1)
         {
             e.Effect = DragDropEffects.All;
         }
@@ -114,18 +114,18 @@ public sealed class MainForm : Form
         {
             // Each paper gets its own folder named to the second, so two clicks within the same
             // second target the same folder.
-            string text = Path.Combine(baseDirectory, "Answers", DateTime.Now.ToString("yyyy年MM月dd日HH点mm分ss秒"));
+            string folder = Path.Combine(baseDirectory, "Answers", DateTime.Now.ToString("yyyy年MM月dd日HH点mm分ss秒"));
 
-            List<string> list = new List<string>();
+            List<string> sections = new List<string>();
             // The list's current order and contents decide which sections GeneratePaper receives
             // and in what sequence.
             foreach (object item in listSections.Items)
             {
-                list.Add(item as string);
+                sections.Add(item as string);
             }
-            recordSet.GeneratePaper(list.ToArray(), Path.Combine(text, "ExamPaper.docx"), Path.Combine(text, "Answers.docx"));
-            MessageBox.Show($"生成试卷{text}成功");
-            Process.Start("Explorer", text);
+            recordSet.GeneratePaper(sections.ToArray(), Path.Combine(folder, "ExamPaper.docx"), Path.Combine(folder, "Answers.docx"));
+            MessageBox.Show($"生成试卷{folder}成功");
+            Process.Start("Explorer", folder);
         }
     }
 
