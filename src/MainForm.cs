@@ -27,10 +27,10 @@ public sealed class MainForm : Form
     {
         InitializeComponent();
         baseDirectory = Application.StartupPath;
-        var w = new BackgroundWorker();
-        w.DoWork += OnLoadAd;
-        w.RunWorkerCompleted += OnAdLoaded;
-        w.RunWorkerAsync();
+        var worker = new BackgroundWorker();
+        worker.DoWork += OnLoadAd;
+        worker.RunWorkerCompleted += OnAdLoaded;
+        worker.RunWorkerAsync();
     }
 
     /// <summary>
@@ -132,44 +132,44 @@ public sealed class MainForm : Form
     private void OnMoveUpClick(object sender, EventArgs e)
     {
         // -1 means nothing is selected and 0 is already the top, so both do nothing.
-        int num = listSections.SelectedIndex;
-        if (num <= 0)
+        int index = listSections.SelectedIndex;
+        if (index <= 0)
         {
             return;
         }
         else
         {
-            object obj = listSections.Items[num];
-            listSections.Items[num] = listSections.Items[num - 1];
-            listSections.Items[num - 1] = obj;
+            object item = listSections.Items[index];
+            listSections.Items[index] = listSections.Items[index - 1];
+            listSections.Items[index - 1] = item;
             // Moving the selection with the item lets repeated clicks keep moving the same entry.
-            listSections.SelectedIndex = num - 1;
+            listSections.SelectedIndex = index - 1;
         }
     }
 
     private void OnMoveDownClick(object sender, EventArgs e)
     {
-        int num = listSections.SelectedIndex;
+        int index = listSections.SelectedIndex;
         // -1 means nothing is selected and the last index cannot move further down.
-        if (num == -1 || num == listSections.Items.Count - 1)
+        if (index == -1 || index == listSections.Items.Count - 1)
         {
             return;
         }
         else
         {
-            object obj = listSections.Items[num];
-            listSections.Items[num] = listSections.Items[num + 1];
-            listSections.Items[num + 1] = obj;
-            listSections.SelectedIndex = num + 1;
+            object item = listSections.Items[index];
+            listSections.Items[index] = listSections.Items[index + 1];
+            listSections.Items[index + 1] = item;
+            listSections.SelectedIndex = index + 1;
         }
     }
 
     private void OnRemoveClick(object sender, EventArgs e)
     {
-        int num = listSections.SelectedIndex;
-        if (num >= 0)
+        int index = listSections.SelectedIndex;
+        if (index >= 0)
         {
-            listSections.Items.RemoveAt(num);
+            listSections.Items.RemoveAt(index);
         }
     }
 
